@@ -7,6 +7,7 @@ using Il2CppScheduleOne.NPCs;
 using Il2CppScheduleOne.PlayerScripts;
 using UnityEngine;
 using WoodKit;
+using ZenroLix;
 
 namespace ThrowablesMod;
 

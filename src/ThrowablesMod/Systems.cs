@@ -1,7 +1,6 @@
 using System;
 using ElleFen;
 using Il2CppScheduleOne;
-using Il2CppScheduleOne.Core.Items.Framework;
 using Il2CppScheduleOne.DevUtilities;
 using Il2CppScheduleOne.ItemFramework;
 using Il2CppScheduleOne.NPCs;
@@ -10,6 +9,9 @@ using Il2CppInterop.Runtime.InteropTypes.Arrays;
 using MelonLoader;
 using UnityEngine;
 using WoodKit;
+using ZenroLix;
+
+[assembly: MelonInfo(typeof(ThrowablesMod.ThrowCore), "Throwables", "1.0.0", null)]
 
 namespace ThrowablesMod;
 
