@@ -34,8 +34,8 @@ namespace MelonLoader
             private readonly string _name;
             public Instance(string name) { _name = name; }
             public void Msg(string text) => Console.WriteLine($"[{_name}] {text}");
-            public void Warning(string text) => Console.WriteLine($"[{_name}] [Warning] {text}");
-            public void Error(string text) => Console.WriteLine($"[{_name}] [Error] {text}");
+            public void Warning(string text) => Console.WriteLine($"[{_name}] {text}");
+            public void Error(string text) => Console.WriteLine($"[{_name}] {text}");
         }
     }
 
