@@ -97,6 +97,7 @@ static class Program
                 Sounds.Add($"{clip?.name}{(src.loop ? " (loop)" : "")} at volume {volume:0.00}");
             Heard[src] = src.Played.Count;
         }
+        foreach (var gone in Heard.Keys.Where(k => k == null).ToList()) Heard.Remove(gone);
     }
 
     /// <summary>The texts the last frame drew, a shadow and its text counted once.</summary>
