@@ -48,7 +48,7 @@ namespace UnityEngine
 
         private static IEnumerable<Box> Boxes(int mask)
         {
-            foreach (var go in GameObject.Live.ToList())
+            foreach (var go in GameObject.Live)
             {
                 if (!go.activeInHierarchy || (mask & (1 << go.layer)) == 0) continue;
                 var t = go.transform;
