@@ -47,6 +47,8 @@ namespace ThrowablesMod
         {
             // At the cap a new puff is dropped rather than cutting an older one short.
             if (Live.Count >= Max) return;
+            // A spare whose quad was destroyed (with the root, or before Clear pooled it) is dropped.
+            while (Spare.Count > 0 && Spare.Peek().Go == null) Spare.Pop();
             Puff p = Spare.Count > 0 ? Spare.Pop() : Make();
             // Make returns null when the quad can't be built, and this emit is then lost.
             if (p == null) return;
@@ -141,7 +143,7 @@ namespace ThrowablesMod
                                   * Quaternion.Euler(0f, 0f, x.Spin * age);
                 }
                 // Snap alpha to the nearest of the ten material steps.
-                int step = Mathf.Clamp(Mathf.RoundToInt(alpha * 9f), 0, 9);
+                int step = Mathf.Clamp(Mathf.RoundToInt(alpha * 10f) - 1, 0, 9);
                 Material want = Mats[x.Kind][step];
                 // The material is reassigned only when the step changes.
                 if (x.R.sharedMaterial != want) x.R.sharedMaterial = want;
