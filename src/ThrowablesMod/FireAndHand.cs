@@ -201,8 +201,8 @@ namespace ThrowablesMod
             // after more than two frames without a call.
             _frame = Time.frameCount;
             Show(s.Id, cam != null ? cam.transform : Cam());
-            string did = s.Id == "tw_smoke" ? "a thick cloud the cops can't see through"
-                       : s.Id == "tw_flash" ? "blinds and staggers anyone who sees it"
+            string did = s.Id == ThrowCore.SmokeId ? "a thick cloud the cops can't see through"
+                       : s.Id == ThrowCore.FlashId ? "blinds and staggers anyone who sees it"
                        : "sets the ground on fire where it breaks";
             hint = s.Name + ": [Left Click] Throw (" + did + ")";
             // At most one throw per 0.7 s, and none while the cursor is shown.
@@ -255,7 +255,7 @@ namespace ThrowablesMod
             _thrownAt = Time.time;
             // The throw starts 0.45 ahead of, 0.18 right of and 0.12 below the camera.
             var from = cam.position + cam.forward * 0.45f + cam.right * 0.18f - cam.up * 0.12f;
-            float speed = id == "tw_molotov" ? 14f : 16f;
+            float speed = id == ThrowCore.MolotovId ? 14f : 16f;
             // Looking level, a smoke grenade leaves at 16 m/s forward and 2.2 m/s up.
             var vel = cam.forward * speed + Vector3.up * 2.2f;
             try

@@ -358,7 +358,7 @@ namespace ThrowablesMod
                     {
                         // A molotov bursts into fire where it lands; everything else bounces
                         // and comes to rest.
-                        if (s.Id == "tw_molotov")
+                        if (s.Id == ThrowCore.MolotovId)
                         {
                             Fire.Start(hit.point);
                             UnityEngine.Object.Destroy(s.Go);
@@ -386,7 +386,7 @@ namespace ThrowablesMod
                 // The smoke fuse runs from launch, whether or not the grenade has landed. The
                 // model stays until 42 s have passed and Smoke no longer reports its transform
                 // busy, since the cloud is tied to that transform.
-                if (s.Id == "tw_smoke")
+                if (s.Id == ThrowCore.SmokeId)
                 {
                     if (!s.Fired && age >= 1.5f)
                     {
@@ -401,12 +401,12 @@ namespace ThrowablesMod
                     continue;
                 }
                 // Flashes go off 1.5 s after launch. A molotov that hits nothing bursts after 8 s.
-                bool fuse = s.Id == "tw_flash" ? age >= 1.5f
-                                               : (s.Id == "tw_molotov" && age > 8f);
+                bool fuse = s.Id == ThrowCore.FlashId ? age >= 1.5f
+                                                      : (s.Id == ThrowCore.MolotovId && age > 8f);
                 if (fuse)
                 {
-                    if (s.Id == "tw_flash") Flash.Bang(s.Pos);
-                    else if (s.Id == "tw_molotov") Fire.Start(s.Pos);
+                    if (s.Id == ThrowCore.FlashId) Flash.Bang(s.Pos);
+                    else if (s.Id == ThrowCore.MolotovId) Fire.Start(s.Pos);
 
                     UnityEngine.Object.Destroy(s.Go);
                     All.RemoveAt(i);
