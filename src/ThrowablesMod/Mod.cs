@@ -384,7 +384,7 @@ namespace ThrowablesMod
                     if (!s.Resting) s.Go.transform.Rotate(s.SpinAxis, s.SpinRate * dt, Space.World);
                 }
                 // The smoke fuse runs from launch, whether or not the grenade has landed. The
-                // model stays until 42 s have passed and Smoke no longer reports its transform
+                // model stays until Smoke.Hang has passed and Smoke no longer reports its transform
                 // busy, since the cloud is tied to that transform.
                 if (s.Id == ThrowCore.SmokeId)
                 {
@@ -393,7 +393,7 @@ namespace ThrowablesMod
                         s.Fired = true;
                         Smoke.Start(s.Go.transform, s.Pos);
                     }
-                    if (s.Fired && !Smoke.Busy(s.Go.transform) && age > 42f)
+                    if (s.Fired && !Smoke.Busy(s.Go.transform) && age > Smoke.Hang)
                     {
                         UnityEngine.Object.Destroy(s.Go);
                         All.RemoveAt(i);
