@@ -46,7 +46,7 @@ namespace ThrowablesMod
                 RaycastHit h;
                 // The point is snapped down onto ground up to 3.4 m below. With no hit, the
                 // landing point stays as it was.
-                if (Physics.Raycast(at + Vector3.up * 0.6f, Vector3.down, out h, 4f, ~4, QueryTriggerInteraction.Ignore))
+                if (Physics.Raycast(at + Vector3.up * 0.6f, Vector3.down, out h, 4f, Physics.DefaultRaycastLayers, QueryTriggerInteraction.Ignore))
                     at = h.point;
             }
             catch { }

@@ -435,7 +435,7 @@ namespace ThrowablesMod
             try
             {
                 // A small sphere, not a ray; players are skipped.
-                var all = Physics.SphereCastAll(from, 0.035f, step / dist, dist, ~4, QueryTriggerInteraction.Ignore);
+                var all = Physics.SphereCastAll(from, 0.035f, step / dist, dist, Physics.DefaultRaycastLayers, QueryTriggerInteraction.Ignore);
                 float bestD = float.MaxValue;
                 foreach (var h in all)
                 {

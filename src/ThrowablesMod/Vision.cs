@@ -177,7 +177,7 @@ internal static class Vision
         try
         {
             // All layers but Ignore Raycast, triggers left out.
-            foreach (var h in Physics.RaycastAll(a, d / len, len, -5, QueryTriggerInteraction.Ignore))
+            foreach (var h in Physics.RaycastAll(a, d / len, len, Physics.DefaultRaycastLayers, QueryTriggerInteraction.Ignore))
             {
                 if (h.collider == null) continue;
                 if (ignore != null && h.collider.transform.IsChildOf(ignore)) continue;
