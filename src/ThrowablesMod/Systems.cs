@@ -129,15 +129,15 @@ internal static class Shop
             // Rows are 86 tall on a 96 pitch, starting at 74.
             var ty = 74 + i * 96f;
             Ui.Fill(R(20, ty, 600, 86), new Color(0.11f, 0.11f, 0.12f));
-            ItemDefinition icon = null;
-            try { icon = Registry.GetItem<ItemDefinition>(id); } catch { }
+            ItemDefinition def = null;
+            try { def = Registry.GetItem<ItemDefinition>(id); } catch { }
             try
             {
-                if (icon?.Icon != null && icon.Icon.texture != null)
-                    Ui.Picture(R(28, ty + 8, 70, 70), icon.Icon.texture);
+                if (def?.Icon != null && def.Icon.texture != null)
+                    Ui.Picture(R(28, ty + 8, 70, 70), def.Icon.texture);
             }
             catch { }
-            Ui.Text(R(110, ty + 8, 300, 26), icon?.Name ?? id, F(19), Color.white, TextAnchor.MiddleLeft, true, true);
+            Ui.Text(R(110, ty + 8, 300, 26), def?.Name ?? id, F(19), Color.white, TextAnchor.MiddleLeft, true, true);
             Ui.Text(R(110, ty + 36, 330, 44), desc, F(13), new Color(0.75f, 0.75f, 0.78f), TextAnchor.UpperLeft, false, true);
             Ui.Text(R(440, ty + 8, 170, 26), $"${Price(id):N0}", F(19), new Color(1f, 0.85f, 0.4f), TextAnchor.MiddleRight, true, true);
             if (Ui.Button(R(450, ty + 44, 74, 32), "Buy 1", true, false, F(15))) Buy(id, 1);
