@@ -165,9 +165,9 @@ internal static class StanCrate
         _crate.name = "tw_StansCrate";
         _crate.transform.SetPositionAndRotation(where, rot);
         // Colliders for the box and the small part on top, so looking at the crate can be detected.
-        var rail = _crate.AddComponent<BoxCollider>();
-        rail.center = new Vector3(0f, 0.35f, 0f);
-        rail.size = new Vector3(0.95f, 0.7f, 0.6f);
+        var box = _crate.AddComponent<BoxCollider>();
+        box.center = new Vector3(0f, 0.35f, 0f);
+        box.size = new Vector3(0.95f, 0.7f, 0.6f);
         var tag = _crate.AddComponent<BoxCollider>();
         tag.center = new Vector3(0.37f, 1f, 0.2f);
         tag.size = new Vector3(0.45f, 0.3f, 0.06f);
