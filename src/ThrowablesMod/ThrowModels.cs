@@ -1,4 +1,5 @@
 using UnityEngine;
+using ZenroLix;
 using Object = UnityEngine.Object;
 
 namespace ThrowablesMod;
@@ -41,14 +42,8 @@ internal static class ThrowModels
         return root;
     }
 
-    /// <summary>A fresh model for a throwable's id; null for any other id.</summary>
-    public static GameObject Copy(string id)
-    {
-        return id == ThrowCore.SmokeId ? Smoke()
-             : id == ThrowCore.FlashId ? Flash()
-             : id == ThrowCore.MolotovId ? Molotov()
-             : null;
-    }
+    /// <summary>A fresh model for a catalog item's id, built by its spec's BuildModel; null for any other id.</summary>
+    public static GameObject Copy(string id) => Catalog.Get(id)?.BuildModel?.Invoke();
 
     /// <summary>
     /// The crate as StanCrate's colliders outline it: a 0.95 x 0.7 x 0.6 m box on its origin and a
